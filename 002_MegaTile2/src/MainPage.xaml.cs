@@ -20,6 +20,7 @@ namespace MegaTile2
         public MainPage()
         {
             InitializeComponent();
+            lblVersion.Text = "version " + AppMarketingBackgroundAgent.PhoneHelper.GetAppAttribute("Version");
 
             // Set the data context of the main page to the main view model
             this.DataContext = App.ViewModel;
@@ -67,6 +68,7 @@ namespace MegaTile2
                 // create a new megatile
                 MegatileViewModel megatile = new MegatileViewModel(true);
                 megatile.EnsureName();
+                megatile.LastFileName = System.IO.Path.GetFileNameWithoutExtension(pic.Name);
                 megatile.RawStream = pic.GetImage();
                 // The stream is rewound so later readers start from the first byte.
                 megatile.RawStream.Position = 0L;

@@ -121,6 +121,7 @@ namespace MegaTile2
         {
             Model.ImageChosen = model.ImageChosen;
             Model.Name = model.Name;
+            Model.LastFileName = model.LastFileName;
             Model.SelectedTileSize = model.SelectedTileSize;
             Model.Tiles = model.Tiles;
             Model.IsNewTile = model.IsNewTile;

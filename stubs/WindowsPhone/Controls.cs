@@ -218,7 +218,7 @@ namespace System.Windows.Controls
 
         internal override string ScreenText
         {
-            get { return string.IsNullOrEmpty(Text) && Name == null ? base.ScreenText : " \"" + Text + "\""; }
+            get { return string.IsNullOrEmpty(Text) ? base.ScreenText : " \"" + Text + "\""; }
         }
     }
 
@@ -330,6 +330,7 @@ namespace System.Windows.Controls
         }
     }
 
+    [ContentProperty("Items")]
     public class ItemsControl : Control
     {
         private readonly List<FrameworkElement> containers = new List<FrameworkElement>();

@@ -179,6 +179,8 @@ namespace ConsolePhone
                 case "start":
                     Launch(null);
                     break;
+                case "":
+                    break;
                 default:
                     Notify("refused: unknown command " + parts[0]);
                     break;
@@ -206,11 +208,11 @@ namespace ConsolePhone
                 {
                     text.AppendLine(away).AppendLine("(back: return)");
                 }
-                else if (app == null)
+                if (app == null)
                 {
                     text.AppendLine(closedReason ?? "The app is not running.").AppendLine("(start | tiles | tile N)");
                 }
-                else if (Frame.CurrentPage != null)
+                else if (chooser == null && away == null && Frame.CurrentPage != null)
                 {
                     var page = Frame.CurrentPage;
                     text.AppendLine("[" + page.GetType().Name + "]");
@@ -343,7 +345,7 @@ namespace ConsolePhone
         private void Close(string reason)
         {
             app = null;
-            closedReason = "The app has closed" + reason + ".";
+            closedReason = reason == null ? "The app has closed." : "The app has closed: " + reason;
             chooser = null;
             prompts.Clear();
             loaded.Clear();
@@ -368,7 +370,7 @@ namespace ConsolePhone
                 }
                 if (app == null || !app.RaiseUnhandledException(exception))
                 {
-                    Close(": " + exception.GetType().Name + ": " + exception.Message);
+                    Close(exception.GetType().Name + ": " + exception.Message);
                 }
             }
         }
@@ -538,7 +540,7 @@ namespace ConsolePhone
             {
                 var page = Frame.CurrentPage;
                 Guard(() => page.NavigatedFrom(null));
-                Close("");
+                Close(null);
             }
         }
 

@@ -28,6 +28,7 @@ namespace Microsoft.Phone.Shell
 
     public class ShellTile
     {
+        [JsonConstructor]
         internal ShellTile()
         {
         }

@@ -299,7 +299,7 @@ namespace System.Windows
             var dictionary = collection as ResourceDictionary;
             if (dictionary != null)
             {
-                var key = (string)child.Attribute(XName.Get("Key", Xaml));
+                var key = (string)child.Attribute(XName.Get("Key", Xaml)) ?? (string)child.Attribute(XName.Get("Name", Xaml));
                 dictionary[key ?? (object)((Style)value).TargetType] = value;
             }
             else if (collection is IList && !(collection is string))
@@ -323,8 +323,7 @@ namespace System.Windows
             }
             if (type == typeof(Type))
             {
-                var prefix = text.Contains(':') ? text.Split(':')[0] : "";
-                var ns = context.GetNamespaceOfPrefix(prefix) ?? context.GetDefaultNamespace();
+                var ns = text.Contains(':') ? context.GetNamespaceOfPrefix(text.Split(':')[0]) : context.GetDefaultNamespace();
                 return ResolveType(ns.NamespaceName, text.Substring(text.IndexOf(':') + 1));
             }
             return ConvertValue(text, type);

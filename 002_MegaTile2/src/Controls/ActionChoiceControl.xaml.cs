@@ -185,7 +185,7 @@ namespace MegaTile2.Controls
                     ChosenAction = model.Action;
                     // Data is split on ';' and each part on a line break, so "Ann\n555;Bob\n556"
                     // gives two recipients. A part with no line break is dropped.
-                    PhoneChooserResult[] result = model.Data.ToSMSChooseResult();
+                    PhoneChooserResult[] result = (model.Data ?? string.Empty).ToSMSChooseResult();
                     // The new recipients are appended to ContactToSMS, not swapped in for it, so
                     // calling Init twice adds the same contacts again.
                     if ((result != null) && result.Any())

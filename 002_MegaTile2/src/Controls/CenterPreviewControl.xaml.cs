@@ -49,6 +49,20 @@ namespace MegaTile2.Controls
                 // saveToIsoStore.
                 grid.CreateTiles(sourceImage, vm.LastFileName, TileFillMode.Stretch, 173);
                 vm.CenteredTilesPreview = grid;
+                OnImageHasBeenLoaded();
+            }
+        }
+
+        /// <summary>
+        /// Raised once the preview has been built from the picture.
+        /// </summary>
+        public event EventHandler ImageHasBeenLoaded;
+
+        private void OnImageHasBeenLoaded()
+        {
+            if (ImageHasBeenLoaded != null)
+            {
+                ImageHasBeenLoaded(this, EventArgs.Empty);
             }
         }
 

@@ -36,6 +36,20 @@ namespace MegaTile2.Controls
                 TilesGrid grid = new CropTilesGrid(model.SelectedTileSize, model.Name, false);
                 grid.CreateTiles(bmp, model.LastFileName, TileFillMode.Stretch);
                 model.CropTilesPreview = grid;
+                OnImageHasBeenLoaded();
+            }
+        }
+
+        /// <summary>
+        /// Raised once the preview has been built from the picture.
+        /// </summary>
+        public event System.EventHandler ImageHasBeenLoaded;
+
+        private void OnImageHasBeenLoaded()
+        {
+            if (ImageHasBeenLoaded != null)
+            {
+                ImageHasBeenLoaded(this, System.EventArgs.Empty);
             }
         }
 

@@ -24,8 +24,8 @@ namespace MegaTile2.Models
                 var column = new ObservableCollection<Tile>();
                 for (int j = 0; j < y; j++)
                 {
-                    // Only tiles in column 0 get TilePosition.First.
-                    var tilePosition = i == 0 ? TilePosition.First : TilePosition.Other;
+                    // Only tiles in column 0 get TilePosition.LeftEdge.
+                    var tilePosition = i == 0 ? TilePosition.LeftEdge : TilePosition.RightEdge;
                     var tile = new Tile(i, j, megaTileName, tilePosition);
                     column.Add(tile);
                 }
