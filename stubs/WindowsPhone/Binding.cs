@@ -10,7 +10,6 @@ namespace System.Windows.Data
     public enum BindingMode
     {
         OneWay,
-        OneTime,
         TwoWay
     }
 
@@ -28,8 +27,6 @@ namespace System.Windows.Data
         public BindingMode Mode { get; set; }
 
         public IValueConverter Converter { get; set; }
-
-        public object ConverterParameter { get; set; }
 
         public object Source { get; set; }
     }
@@ -80,10 +77,6 @@ namespace System.Windows
         /// </summary>
         public bool Refresh()
         {
-            if (evaluated && Binding.Mode == BindingMode.OneTime)
-            {
-                return false;
-            }
             var value = Read();
             if (evaluated && Equals(value, lastValue))
             {
@@ -93,7 +86,7 @@ namespace System.Windows
             lastValue = value;
             if (Binding.Converter != null)
             {
-                value = Binding.Converter.Convert(value, Property.PropertyType, Binding.ConverterParameter, CultureInfo.CurrentCulture);
+                value = Binding.Converter.Convert(value, Property.PropertyType, null, CultureInfo.CurrentCulture);
             }
             Target.SettingFromBinding = true;
             try
@@ -127,7 +120,7 @@ namespace System.Windows
             var member = GetMember(owner, segments[segments.Length - 1]);
             if (Binding.Converter != null)
             {
-                value = Binding.Converter.ConvertBack(value, member.PropertyType, Binding.ConverterParameter, CultureInfo.CurrentCulture);
+                value = Binding.Converter.ConvertBack(value, member.PropertyType, null, CultureInfo.CurrentCulture);
             }
             member.SetValue(owner, XamlLoader.ConvertValue(value, member.PropertyType));
             lastValue = Read();

@@ -22,15 +22,12 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
+        public SelectionChangedEventArgs(IList addedItems)
         {
-            RemovedItems = removedItems;
             AddedItems = addedItems;
         }
 
         public IList AddedItems { get; private set; }
-
-        public IList RemovedItems { get; private set; }
     }
 
     /// <summary>
@@ -504,12 +501,11 @@ namespace System.Windows.Controls.Primitives
                 {
                     return;
                 }
-                var removed = selectedItem == null ? new object[0] : new[] { selectedItem };
                 selectedItem = value;
                 UpdateSource("SelectedItem");
                 if (SelectionChanged != null)
                 {
-                    SelectionChanged(this, new SelectionChangedEventArgs(removed, value == null ? new object[0] : new[] { value }) { OriginalSource = this });
+                    SelectionChanged(this, new SelectionChangedEventArgs(value == null ? new object[0] : new[] { value }) { OriginalSource = this });
                 }
             }
         }

@@ -33,16 +33,10 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+        internal DependencyPropertyChangedEventArgs(object newValue)
         {
-            Property = property;
-            OldValue = oldValue;
             NewValue = newValue;
         }
-
-        public DependencyProperty Property { get; private set; }
-
-        public object OldValue { get; private set; }
 
         public object NewValue { get; private set; }
     }
@@ -102,7 +96,7 @@ namespace System.Windows
             values[dp] = value;
             if (!Equals(oldValue, value) && dp.Metadata != null && dp.Metadata.PropertyChangedCallback != null)
             {
-                dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(dp, oldValue, value));
+                dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(value));
             }
         }
     }

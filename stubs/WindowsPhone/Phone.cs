@@ -55,16 +55,16 @@ namespace ConsolePhone
             get { return current ?? (current = new Phone()); }
         }
 
-        public string Folder { get; private set; }
+        private string Folder { get; set; }
 
         public string PicturesFolder
         {
             get { return Path.Combine(Folder, "Pictures"); }
         }
 
-        public bool IsRunning
+        private string TilesFile
         {
-            get { return app != null; }
+            get { return Path.Combine(Folder, "tiles.json"); }
         }
 
         internal List<ShellTile> Tiles
@@ -73,8 +73,7 @@ namespace ConsolePhone
             {
                 if (tiles == null)
                 {
-                    var file = Path.Combine(Folder, "tiles.json");
-                    tiles = File.Exists(file) ? JsonSerializer.Deserialize<List<ShellTile>>(File.ReadAllText(file)) : new List<ShellTile>();
+                    tiles = File.Exists(TilesFile) ? JsonSerializer.Deserialize<List<ShellTile>>(File.ReadAllText(TilesFile)) : new List<ShellTile>();
                 }
                 return tiles;
             }
@@ -117,7 +116,7 @@ namespace ConsolePhone
             {
                 Directory.Delete(directory, true);
             }
-            File.Delete(Path.Combine(Folder, "tiles.json"));
+            File.Delete(TilesFile);
             tiles = null;
             ScheduledActionService.Actions.Clear();
         }
@@ -256,7 +255,7 @@ namespace ConsolePhone
             notices.Add(notice);
         }
 
-        internal void Launch(Launcher launcher, string text)
+        internal void ShowTask(string text)
         {
             away = text;
             LeaveApp();
@@ -281,7 +280,7 @@ namespace ConsolePhone
 
         internal void SaveTiles()
         {
-            File.WriteAllText(Path.Combine(Folder, "tiles.json"), JsonSerializer.Serialize(Tiles));
+            File.WriteAllText(TilesFile, JsonSerializer.Serialize(Tiles));
         }
 
         /// <summary>
@@ -332,13 +331,9 @@ namespace ConsolePhone
 
         private void Stop()
         {
-            app = null;
+            Close(null);
             closedReason = null;
             away = null;
-            chooser = null;
-            prompts.Clear();
-            loaded.Clear();
-            Dispatcher.Main.Clear();
             IsolatedStorageSettings.Forget();
         }
 
@@ -402,22 +397,17 @@ namespace ConsolePhone
             var target = Target(name);
             if (target == null)
             {
-                var button = app == null || away != null || chooser != null || prompts.Count > 0 || Frame.CurrentPage.ApplicationBar == null ? null
-                    : Frame.CurrentPage.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().FirstOrDefault(b => b.Text == name);
+                var button = AppBarButton(name);
                 if (button != null)
                 {
                     Guard(button.RaiseClick);
                 }
                 return;
             }
-            for (var element = target; element != null; element = element.Parent)
+            if (IsDisabled(target))
             {
-                var control = element as Control;
-                if (control != null && !control.IsEnabled)
-                {
-                    Notify("refused: " + name + " is disabled");
-                    return;
-                }
+                Notify("refused: " + name + " is disabled");
+                return;
             }
             foreach (var menu in loaded.OfType<ContextMenu>().Where(m => m.IsOpen && !Ancestors(target).Contains(m)))
             {
@@ -524,9 +514,7 @@ namespace ConsolePhone
             }
             else if (prompts.Count > 0)
             {
-                var prompt = prompts.Last();
-                prompts.Remove(prompt);
-                Guard(() => prompt.Close(PopUpResult.Cancelled));
+                ClosePrompt(PopUpResult.Cancelled);
             }
             else if (menu != null)
             {
@@ -553,12 +541,22 @@ namespace ConsolePhone
                 Print(prompts.Count > 0 ? prompts.Last() : (FrameworkElement)Frame.CurrentPage, new StringBuilder());
                 target = int.TryParse(name, out number) && number >= 1 && number <= lines.Count ? lines[number - 1] : Find(name);
             }
-            if (target == null && (app == null || away != null || chooser != null || Frame.CurrentPage.ApplicationBar == null
-                || !Frame.CurrentPage.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().Any(b => b.Text == name)))
+            if (target == null && AppBarButton(name) == null)
             {
                 Notify("refused: nothing on the screen is " + name);
             }
             return target;
+        }
+
+        private ApplicationBarIconButton AppBarButton(string text)
+        {
+            var page = app == null || away != null || chooser != null || prompts.Count > 0 ? null : Frame.CurrentPage;
+            return page == null || page.ApplicationBar == null ? null : page.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().FirstOrDefault(b => b.Text == text);
+        }
+
+        private static bool IsDisabled(FrameworkElement element)
+        {
+            return Ancestors(element).OfType<Control>().Any(c => !c.IsEnabled);
         }
 
         #endregion
@@ -686,8 +684,7 @@ namespace ConsolePhone
                 if (line != null)
                 {
                     lines.Add(element);
-                    var disabled = Ancestors(element).OfType<Control>().Any(c => !c.IsEnabled);
-                    text.AppendLine(string.Format("{0,3}. {1}{2}{3}{4}", lines.Count, element.GetType().Name, element.Name == null ? "" : " " + element.Name, line, disabled ? " disabled" : ""));
+                    text.AppendLine(string.Format("{0,3}. {1}{2}{3}{4}", lines.Count, element.GetType().Name, element.Name == null ? "" : " " + element.Name, line, IsDisabled(element) ? " disabled" : ""));
                 }
             }
         }

@@ -42,7 +42,7 @@ namespace Microsoft.Phone.Tasks
         public void Show()
         {
             var fields = GetType().GetProperties().Where(p => p.GetValue(this) != null).Select(p => string.Format("{0}: {1}", p.Name, p.GetValue(this)));
-            ConsolePhone.Phone.Current.Launch(this, string.Join("\n", new[] { GetType().Name }.Concat(fields)));
+            ConsolePhone.Phone.Current.ShowTask(string.Join("\n", new[] { GetType().Name }.Concat(fields)));
         }
     }
 

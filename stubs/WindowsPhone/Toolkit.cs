@@ -18,7 +18,6 @@ namespace Microsoft.Phone.Controls
 
     public class PivotItem : ContentControl
     {
-        public object Header { get; set; }
     }
 
     /// <summary>
