@@ -235,14 +235,12 @@ namespace System.Windows
             }
         }
 
-        internal bool RaiseLayoutUpdated()
+        internal void RaiseLayoutUpdated()
         {
             if (LayoutUpdated != null)
             {
                 LayoutUpdated(this, EventArgs.Empty);
-                return true;
             }
-            return false;
         }
 
         internal void RaiseSizeChanged()
