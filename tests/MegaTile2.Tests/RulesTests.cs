@@ -29,6 +29,20 @@ namespace MegaTile2.Tests
             Assert.Equal(new[] { croppedWidth, croppedHeight }, new[] { cropped.PixelWidth, cropped.PixelHeight });
         }
 
+        [Fact]
+        public void StretchCutsEqualSlicesDroppingTheRemainder()
+        {
+            var source = new WriteableBitmap(5, 4);
+            for (int i = 0; i < 20; i++)
+            {
+                source.Pixels[i] = i % 5 < 2 ? unchecked((int)0xFFFF0000) : i % 5 < 4 ? unchecked((int)0xFF00FF00) : unchecked((int)0xFF0000FF);
+            }
+            var grid = new StretchTilesGrid(new TileSizes { X = 2, Y = 2 }, "m", false);
+
+            Assert.All(grid.CreateTile(source, 4, 0, 1).Pixels, p => Assert.Equal(unchecked((int)0xFFFF0000), p));
+            Assert.All(grid.CreateTile(source, 4, 1, 0).Pixels, p => Assert.Equal(unchecked((int)0xFF00FF00), p));
+        }
+
         [Theory]
         [InlineData(1000, 600, 2, 4, 1000, 2000)]
         [InlineData(1000, 600, 2, 1, 1200, 600)]
