@@ -107,7 +107,7 @@ namespace MegaTile2.Tests
             StartTileApp();
             NewMegaTile(Picture("photo.jpg", 600, 400));
 
-            Do("type " + Phone.Screen.Split('\n').First(l => l.Contains("TextBox \"tile 1\"")).Split('.')[0].Trim() + " holiday");
+            Type("TextBox \"tile 1\"", "holiday");
 
             Assert.Contains("<Name>holiday</Name>", StoreText("holiday.megatile"));
         }
@@ -163,7 +163,7 @@ namespace MegaTile2.Tests
             screen = Do("contact Carl 557");
             Assert.Contains("Button chooseContact \"Carl\"", screen);
             Assert.Contains("TextBox \"Phone - Carl\"", screen);
-            Do("type " + screen.Split('\n').First(l => l.Contains("TextBox \"Phone - Carl\"")).Split('.')[0].Trim() + " ring Carl");
+            Type("TextBox \"Phone - Carl\"", "ring Carl");
             Assert.Contains("TextBox \"ring Carl\"", Do("tap cameraRadio"));
             Assert.Contains("TextBox \"\"", Do("tap noDisplayText"));
 

@@ -119,8 +119,8 @@ namespace MegaTile2.Tests
             Tap("appbar.plus");
             Do("back");
             Tap("Button \"...\"");
-            var screen = Tap("MenuItem \"set action\"");
-            Do("type " + screen.Split('\n').First(l => l.Contains("TextBox \"None\"")).Split('.')[0].Trim() + " home");
+            Tap("MenuItem \"set action\"");
+            Type("TextBox \"None\"", "home");
             Do("back");
 
             Tap("Button \"...\"");

@@ -70,8 +70,20 @@ namespace MegaTile2.Tests
         /// </summary>
         public static string Tap(string text, int skip = 0)
         {
-            var line = Phone.Screen.Split('\n').Where(l => l.Contains(text)).Skip(skip).First();
-            return Do("tap " + line.Split('.')[0].Trim());
+            return Do("tap " + LineOf(text, skip));
+        }
+
+        /// <summary>
+        /// Types into the text box of the screen's first line that holds the text.
+        /// </summary>
+        public static string Type(string text, string value)
+        {
+            return Do("type " + LineOf(text, 0) + " " + value);
+        }
+
+        private static string LineOf(string text, int skip)
+        {
+            return Phone.Screen.Split('\n').Where(l => l.Contains(text)).Skip(skip).First().Split('.')[0].Trim();
         }
 
         public static int Count(string screen, string text)
