@@ -231,10 +231,7 @@ namespace System.Windows.Controls
                 if (text != value)
                 {
                     text = value ?? "";
-                    if (TextChanged != null)
-                    {
-                        TextChanged(this, new TextChangedEventArgs { OriginalSource = this });
-                    }
+                    RaiseTextChanged();
                 }
             }
         }
@@ -260,6 +257,11 @@ namespace System.Windows.Controls
         {
             text = value;
             UpdateSource("Text");
+            RaiseTextChanged();
+        }
+
+        private void RaiseTextChanged()
+        {
             if (TextChanged != null)
             {
                 TextChanged(this, new TextChangedEventArgs { OriginalSource = this });

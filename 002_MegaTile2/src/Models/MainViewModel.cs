@@ -27,13 +27,14 @@ namespace MegaTile2.Models
         public void LoadMegatilesFromIsolatedStorage(Dispatcher dispatcher)
         {
             MegaTiles.Clear();
+            var serializer = new DataContractSerializer(typeof(MegatileViewModel));
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 foreach (var fileName in store.GetFileNames("*.megatile"))
                 {
                     using (var stream = store.OpenFile(fileName, FileMode.Open, FileAccess.Read))
                     {
-                        var megaTile = (MegatileViewModel)new DataContractSerializer(typeof(MegatileViewModel)).ReadObject(stream);
+                        var megaTile = (MegatileViewModel)serializer.ReadObject(stream);
                         MegaTiles.Add(megaTile);
                         dispatcher.BeginInvoke(() =>
                             {
