@@ -228,7 +228,7 @@ namespace System.Windows.Controls
             get { return text; }
             set
             {
-                if (text != value)
+                if (text != (value ?? ""))
                 {
                     text = value ?? "";
                     RaiseTextChanged();
