@@ -16,10 +16,12 @@ namespace MegaTile2.Tests
         [Theory]
         [InlineData(1000, 600, 1, 1, 600, 600)]
         [InlineData(1000, 600, 2, 4, 300, 600)]
-        [InlineData(1000, 600, 2, 1, 1000, 300)]
+        [InlineData(1000, 600, 2, 1, 1000, 500)]
+        [InlineData(1000, 400, 2, 1, 800, 400)]
         [InlineData(600, 1000, 1, 1, 600, 600)]
-        [InlineData(600, 1000, 2, 1, 600, 500)]
-        [InlineData(600, 1000, 2, 4, 300, 1000)]
+        [InlineData(600, 1000, 2, 1, 600, 300)]
+        [InlineData(600, 1000, 2, 4, 500, 1000)]
+        [InlineData(480, 800, 2, 3, 480, 720)]
         public void CropCutsWideAndTallPicturesToTheGridsShape(int width, int height, int columns, int rows, int croppedWidth, int croppedHeight)
         {
             var grid = new CropTilesGrid(new TileSizes { X = columns, Y = rows }, "m", false);
@@ -46,7 +48,9 @@ namespace MegaTile2.Tests
         [Theory]
         [InlineData(1000, 600, 2, 4, 1000, 2000)]
         [InlineData(1000, 600, 2, 1, 1200, 600)]
+        [InlineData(1000, 400, 2, 1, 1000, 500)]
         [InlineData(600, 1000, 2, 4, 600, 1200)]
+        [InlineData(400, 1000, 2, 4, 500, 1000)]
         [InlineData(600, 1000, 2, 1, 2000, 1000)]
         [InlineData(600, 600, 1, 1, 600, 600)]
         public void CenterPadsWideTallAndSquarePicturesToTheGridsShape(int width, int height, int columns, int rows, int paddedWidth, int paddedHeight)
@@ -71,6 +75,9 @@ namespace MegaTile2.Tests
             var corner = ImageHelper.Crop(source, 8, 8, 5, 5);
             Assert.Equal(new[] { 88, 89, 98, 99 }, corner.Pixels);
             Assert.Equal(new[] { 0, 2, 20, 22 }, ImageHelper.Resize(ImageHelper.Crop(source, 0, 0, 4, 4), 2, 2, false).Pixels);
+            var redThenClear = new WriteableBitmap(4, 1);
+            redThenClear.Pixels[0] = unchecked((int)0xFFFF0000);
+            Assert.Equal(new[] { unchecked((int)0xFFFF0000), 0, 0, 0 }, ImageHelper.Resize(redThenClear, 4, 1, true).Pixels);
 
             var cleared = new WriteableBitmap(3, 5);
             cleared.Clear(Colors(128, 255, 0, 0));
@@ -158,7 +165,7 @@ namespace MegaTile2.Tests
 
             Assert.Equal(ann, ann.ToString().ToPhoneChooserResult());
             Assert.Equal(new[] { "555", "556" }, sms.ToSMSChooseResult().Select(r => r.PhoneNumber));
-            Assert.Equal(" Bob", sms.ToSMSChooseResult()[1].DisplayName);
+            Assert.Equal("Bob", sms.ToSMSChooseResult()[1].DisplayName);
             Assert.Null("no line break".ToPhoneChooserResult());
         }
 

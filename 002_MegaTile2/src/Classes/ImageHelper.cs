@@ -145,6 +145,11 @@ namespace MegaTile2.Classes
                             offset_2 = x_diff_2 * c_a * c_r + x_diff * d_a * d_r;
                             out_b = (byte)((y_diff_2 * offset + y_diff * offset_2) / out_a);
                         }
+                        else
+                        {
+                            // A fully transparent pixel keeps no colour from the pixel before it.
+                            out_r = out_g = out_b = 0;
+                        }
                         NewPixels[newPixelIndex] = (out_a << 24) + (out_r << 16) + (out_g << 8) + out_b;
                         newPixelIndex++;
                     }

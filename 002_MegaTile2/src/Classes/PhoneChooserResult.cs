@@ -28,11 +28,11 @@ namespace MegaTile2.Classes
         public static PhoneChooserResult[] ToSMSChooseResult(this string items)
         {
             var result = new List<PhoneChooserResult>();
-            // Splits on ';' only, so each part after the first keeps the leading space that the ";
-            // " join added, and that space becomes part of the name.
+            // Splits on ';', and each part drops the leading space that the "; " join added, so
+            // the name reads as it was written.
             foreach (string item in items.Split(';'))
             {
-                PhoneChooserResult tile = item.ToPhoneChooserResult();
+                PhoneChooserResult tile = item.TrimStart(' ').ToPhoneChooserResult();
                 if (tile != null)
                 {
                     result.Add(tile);

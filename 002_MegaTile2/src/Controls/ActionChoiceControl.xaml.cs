@@ -45,7 +45,7 @@ namespace MegaTile2.Controls
                                                                                                 typeof(bool),
                                                                                                 typeof(
                                                                                                     ActionChoiceControl),
-                                                                                                new PropertyMetadata(null));
+                                                                                                new PropertyMetadata(false));
 
         public static readonly DependencyProperty SearchTermProperty =
             DependencyProperty.Register("SearchTerm",
@@ -57,13 +57,13 @@ namespace MegaTile2.Controls
             DependencyProperty.Register("BrowserUrlReadOnly",
                                         typeof(bool),
                                         typeof(ActionChoiceControl),
-                                        new PropertyMetadata(null));
+                                        new PropertyMetadata(false));
 
         public static readonly DependencyProperty StatusSearchTermReadOnlyProperty =
             DependencyProperty.Register("StatusSearchTermReadOnly",
                                         typeof(bool),
                                         typeof(ActionChoiceControl),
-                                        new PropertyMetadata(null));
+                                        new PropertyMetadata(false));
 
         public static readonly DependencyProperty ContactToPhoneProperty =
             DependencyProperty.Register("ContactToPhone",
@@ -72,10 +72,9 @@ namespace MegaTile2.Controls
                                         new PropertyMetadata(ContactToPhone_Changed));
 
         /// <summary>
-        /// This registers under the name "ContactToPhone", the same name used by
-        /// ContactToPhoneProperty, while holding a list of SMS recipients.
+        /// The list of SMS recipients.
         /// </summary>
-        public static readonly DependencyProperty ContactToSMSProperty = DependencyProperty.Register("ContactToPhone",
+        public static readonly DependencyProperty ContactToSMSProperty = DependencyProperty.Register("ContactToSMS",
                                                                                                      typeof(
                                                                                                          List
                                                                                                          <PhoneChooserResult
@@ -101,7 +100,7 @@ namespace MegaTile2.Controls
             DependencyProperty.Register("ChoosingUser",
                                         typeof(bool),
                                         typeof(ActionChoiceControl),
-                                        new PropertyMetadata(null));
+                                        new PropertyMetadata(false));
 
         /// <summary>
         /// Lets InNavigation clear itself 500 ms after a chooser opens, so a second tap in that

@@ -12,7 +12,7 @@ namespace MegaTile2.Controls
         }
 
         public static readonly DependencyProperty SelectedProperty =
-            DependencyProperty.Register("Selected", typeof(bool), typeof(CropPreviewControl), new PropertyMetadata(null));
+            DependencyProperty.Register("Selected", typeof(bool), typeof(CropPreviewControl), new PropertyMetadata(false));
 
         public bool Selected
         {

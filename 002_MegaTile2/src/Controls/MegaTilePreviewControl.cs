@@ -12,10 +12,10 @@ namespace MegaTile2.Controls
     public class MegaTilePreviewControl : TilesPreviewGrid
     {
         public static readonly DependencyProperty BackgroundColorProperty =
-            DependencyProperty.Register("BackgroundColor", typeof(Color), typeof(MegaTilePreviewControl), new PropertyMetadata(null));
+            DependencyProperty.Register("BackgroundColor", typeof(Color), typeof(MegaTilePreviewControl), new PropertyMetadata(default(Color)));
 
         public static readonly DependencyProperty FillModeProperty =
-            DependencyProperty.Register("FillMode", typeof(TileFillMode), typeof(MegaTilePreviewControl), new PropertyMetadata(null));
+            DependencyProperty.Register("FillMode", typeof(TileFillMode), typeof(MegaTilePreviewControl), new PropertyMetadata(default(TileFillMode)));
 
         public event EventHandler ChooseAction;
 

@@ -36,7 +36,7 @@ namespace MegaTile2.Controls
             var rootFrame = Application.Current.RootVisual as PhoneApplicationFrame;
             var viewModel = DataContext as MegatileViewModel;
             // The page is opened by the view model's Name, not by TileId.
-            var url = string.Format("/MegaTile.xaml?TileName={0}", viewModel.Name);
+            var url = string.Format("/MegaTile.xaml?TileName={0}", System.Uri.EscapeDataString(viewModel.Name));
             rootFrame.Navigate(new System.Uri(url, System.UriKind.Relative));
         }
 

@@ -24,7 +24,7 @@ namespace MegaTile2.Controls
         /// <summary>
         /// Identifies the <see cref="Selected"/> dependency property.
         /// </summary>
-        public static readonly DependencyProperty SelectedProperty = DependencyProperty.Register("Selected", typeof(bool), typeof(StretchPreviewControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty SelectedProperty = DependencyProperty.Register("Selected", typeof(bool), typeof(StretchPreviewControl), new PropertyMetadata(false));
 
         /// <summary>
         /// Gets or sets the Shape's selection status.

@@ -28,13 +28,13 @@ namespace MegaTile2.Controls
         /// The layout's current number of columns.
         /// </summary>
         public static readonly DependencyProperty XSizeProperty =
-            DependencyProperty.Register("XSize", typeof(int), typeof(TileSize), new PropertyMetadata(null));
+            DependencyProperty.Register("XSize", typeof(int), typeof(TileSize), new PropertyMetadata(0));
 
         /// <summary>
         /// The layout's current number of rows.
         /// </summary>
         public static readonly DependencyProperty YSizeProperty =
-            DependencyProperty.Register("YSize", typeof(int), typeof(TileSize), new PropertyMetadata(null));
+            DependencyProperty.Register("YSize", typeof(int), typeof(TileSize), new PropertyMetadata(0));
 
         public TileSize()
         {

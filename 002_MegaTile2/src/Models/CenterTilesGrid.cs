@@ -1,5 +1,6 @@
 namespace MegaTile2.Models
 {
+    using System;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using MegaTile2.Classes;
@@ -45,7 +46,7 @@ namespace MegaTile2.Models
             var aspectRatio = (double)MaxX / (double)MaxY;
             var aspectRatioFlipped = (double)MaxY / (double)MaxX;
 
-            // The longer side is kept and the other side is recomputed from the grid ratio; a
+            // Each side is kept or grown to the grid's ratio, so the whole source fits inside; a
             // square source takes the else branch.
             if (sourceImage.PixelWidth > sourceImage.PixelHeight)
             {
@@ -57,8 +58,8 @@ namespace MegaTile2.Models
                 else
                 {
                     // Landscape source on a wide grid: keep the height; 1000x600 on 4x2 asks for
-                    // 1200x600.
-                    result = ImageHelper.PadTo(sourceImage, (int)(sourceImage.PixelHeight * aspectRatio), sourceImage.PixelHeight,
+                    // 1200x600, and a 1000x400 panorama keeps its width and asks for 1000x500.
+                    result = ImageHelper.PadTo(sourceImage, Math.Max(sourceImage.PixelWidth, (int)(sourceImage.PixelHeight * aspectRatio)), Math.Max(sourceImage.PixelHeight, (int)(sourceImage.PixelWidth * aspectRatioFlipped)),
                         backgroundColor, this.SaveToIsoStore);
                 }
             }
@@ -66,14 +67,16 @@ namespace MegaTile2.Models
             {
                 if (aspectRatioFlipped <= 1)
                 {
-                    // Portrait source on a tall grid: keep the height; 600x1000 on 2x4 asks for
-                    // 500x1000.
+                    // Portrait source on a wide grid: keep the height; 600x1000 on 2x1 asks for
+                    // 2000x1000.
                     result = ImageHelper.PadTo(sourceImage, (int)(sourceImage.PixelHeight * aspectRatio), sourceImage.PixelHeight,
                         backgroundColor, this.SaveToIsoStore);
                 }
                 else
                 {
-                    result = ImageHelper.PadTo(sourceImage, sourceImage.PixelWidth, (int)(sourceImage.PixelWidth * aspectRatioFlipped),
+                    // Portrait source on a tall grid: 600x1000 on 2x4 asks for 600x1200, and a
+                    // 400x1000 source keeps its height and asks for 500x1000.
+                    result = ImageHelper.PadTo(sourceImage, Math.Max(sourceImage.PixelWidth, (int)(sourceImage.PixelHeight * aspectRatio)), Math.Max(sourceImage.PixelHeight, (int)(sourceImage.PixelWidth * aspectRatioFlipped)),
                         backgroundColor, this.SaveToIsoStore);
                 }
             }

@@ -79,9 +79,9 @@ namespace MegaTile2.Models
                 }
                 else //requires too much width, cut the height
                 {
-                    // With a 1000x600 source and a 4 by 2 grid the height is computed as 600 * 0.5
-                    // = 300 while the full 1000 width is kept.
-                    croppedSource = CropAroundCenter(sourceImage, sourceImage.PixelWidth, (int)((double)sourceImage.PixelHeight * inverseTileRatio));
+                    // With a 1000x600 source and a 4 by 2 grid the full 1000 width is kept and the
+                    // height is 1000 * 0.5 = 500; a source wider than the grid keeps its height.
+                    croppedSource = CropAroundCenter(sourceImage, Math.Min(sourceImage.PixelWidth, (int)((double)sourceImage.PixelHeight * tileRatio)), Math.Min(sourceImage.PixelHeight, (int)((double)sourceImage.PixelWidth * inverseTileRatio)));
                 }
             }
             else
@@ -94,11 +94,12 @@ namespace MegaTile2.Models
                 }
                 else if (inverseTileRatio < 1) //requires too much width, cut the height
                 {
-                    croppedSource = CropAroundCenter(sourceImage, sourceImage.PixelWidth, (int)((double)sourceImage.PixelHeight * inverseTileRatio));
+                    croppedSource = CropAroundCenter(sourceImage, sourceImage.PixelWidth, (int)((double)sourceImage.PixelWidth * inverseTileRatio));
                 }
                 else //requires too much height, need to cut the width
                 {
-                    croppedSource = CropAroundCenter(sourceImage, (int)((double)sourceImage.PixelWidth * tileRatio), sourceImage.PixelHeight);
+                    // A source taller than the grid keeps its width instead of its height.
+                    croppedSource = CropAroundCenter(sourceImage, Math.Min(sourceImage.PixelWidth, (int)((double)sourceImage.PixelHeight * tileRatio)), Math.Min(sourceImage.PixelHeight, (int)((double)sourceImage.PixelWidth * inverseTileRatio)));
                 }
             }
             return croppedSource;

@@ -19,6 +19,7 @@ namespace MegaTile2.Models
     {
         private string _isolatedStorageFileName;
         private ValidActions _action;
+        [DataMember(Name = "DisplayAction")]
         private string _displayAction;
         private bool _noDisplayText;
         private bool _chooseAction;
@@ -101,13 +102,12 @@ namespace MegaTile2.Models
             return string.Format("{0} - {1}", action, firstLine);
         }
 
-        [DataMember]
         public string DisplayAction
         {
             get
             {
                 // When display text is off this returns empty without clearing the stored value,
-                // so turning it back on brings the old text back.
+                // which is the one saved, so turning it back on brings the old text back.
                 if (NoDisplayText)
                     return string.Empty;
 
@@ -316,15 +316,15 @@ namespace MegaTile2.Models
 
         /// <summary>
         /// The check runs before Action changes, because the comparison has to use the old action
-        /// and data. Data is replaced only when the display text was still the generated one.
+        /// and data. The display text is replaced only when it was still the generated one.
         /// </summary>
         internal void UpdateDisplayActionIfUnchanged(ValidActions validAction, string data)
         {
             if (DisplayAction == GenerateDisplayAction(Action, Data))
             {
                 DisplayAction = GenerateDisplayAction(validAction, data);
-                Data = data;
             }
+            Data = data;
             
             Action = validAction;
         }
