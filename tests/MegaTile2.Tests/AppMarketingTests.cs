@@ -2,8 +2,11 @@ using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
 using AppMarketing;
 using AppMarketingBackgroundAgent;
+using Microsoft.Phone.Controls;
 using Microsoft.Phone.Scheduler;
 using Xunit;
 
@@ -65,10 +68,19 @@ namespace MegaTile2.Tests
         }
 
         [Fact]
-        public void ReviewOpensTheReviewTask()
+        public void ReviewOpensTheReviewTaskAgainAfterTheBarWasUnloadedWithin500Milliseconds()
         {
             TestPhone.StartExample();
 
+            Assert.StartsWith("MarketplaceReviewTask", TestPhone.Phone.Command("tap review"));
+            TestPhone.Phone.Command("back");
+            var page = (StackPanel)((PhoneApplicationPage)((PhoneApplicationFrame)Application.Current.RootVisual).Content).Content;
+            var bar = page.Children[1];
+            page.Children.Remove(bar);
+            TestPhone.Phone.Command("");
+            page.Children.Add(bar);
+            TestPhone.Phone.Command("");
+            Thread.Sleep(600);
             Assert.StartsWith("MarketplaceReviewTask", TestPhone.Phone.Command("tap review"));
         }
 

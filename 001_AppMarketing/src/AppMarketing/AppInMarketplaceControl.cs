@@ -22,8 +22,8 @@ namespace AppMarketing
     public class AppInMarketplaceControl : ContentControl
     {
         /// <summary>
-        /// Set when a store page is opened and cleared by the timer tick, so repeated taps within
-        /// 500 ms open only one page.
+        /// Set when a store page is opened and cleared by the timer tick or when the control is
+        /// unloaded, so repeated taps within 500 ms open only one page.
         /// </summary>
         private bool InNavigation;
         private readonly DispatcherTimer dt = new DispatcherTimer();
@@ -46,6 +46,7 @@ namespace AppMarketing
         private void AppInMarketplaceControl_Unloaded(object sender, RoutedEventArgs e)
         {
             dt.Stop();
+            InNavigation = false;
         }
 
         public override void OnApplyTemplate()

@@ -18,7 +18,7 @@ namespace AppMarketing
             {
                 try
                 {
-                    // An existing task is removed before being added again; a failed removal is
+                    // An existing task is removed before a new one is added; a failed removal is
                     // ignored and the Add below still runs.
                     Microsoft.Phone.Scheduler.ScheduledActionService.Remove("AppMarketing");
                 }
@@ -26,11 +26,8 @@ namespace AppMarketing
                 {
                 }
             }
-            else
-            {
-                agent = new Microsoft.Phone.Scheduler.ResourceIntensiveTask("AppMarketing");
-                agent.Description = "This demonstrates a resource intensive task.";
-            }
+            agent = new Microsoft.Phone.Scheduler.ResourceIntensiveTask("AppMarketing");
+            agent.Description = "This demonstrates a resource intensive task.";
 
             try
             {

@@ -71,6 +71,7 @@ namespace AppMarketing
         private void ReviewShareContactControl_Unloaded(object sender, RoutedEventArgs e)
         {
             dt.Stop();
+            InNavigation = false;
         }
 
         private Button review;

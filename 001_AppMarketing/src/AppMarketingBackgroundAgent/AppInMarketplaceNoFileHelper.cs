@@ -56,9 +56,7 @@ namespace AppMarketingBackgroundAgent
                 //if it does not exist, create it from the default data
                 if (!store.FileExists(isoResName))
                 {
-                    // The resource stream is not disposed here.
-                    var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
-
+                    using (var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     using (IsolatedStorageFileStream iStream = store.CreateFile(isoResName))
                     {
                         CopyStream(resourceStream, iStream);
