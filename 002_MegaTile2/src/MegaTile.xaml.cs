@@ -114,23 +114,22 @@ namespace MegaTile2
 
         #region helper functions
         /// <summary>
-        /// Copies field by field from the second argument into the first; the two parameter names
-        /// differ only by case, so the order of arguments matters.
+        /// Copies field by field from source into target.
         /// </summary>
-        private void CopyToModel(MegatileViewModel Model, MegatileViewModel model)
+        private void CopyToModel(MegatileViewModel target, MegatileViewModel source)
         {
-            Model.ImageChosen = model.ImageChosen;
-            Model.Name = model.Name;
-            Model.LastFileName = model.LastFileName;
-            Model.SelectedTileSize = model.SelectedTileSize;
-            Model.Tiles = model.Tiles;
-            Model.IsNewTile = model.IsNewTile;
-            Model.ChooseSize = model.ChooseSize;
-            Model.EditTile = model.EditTile;
-            Model.BackgroundColor = model.BackgroundColor;
+            target.ImageChosen = source.ImageChosen;
+            target.Name = source.Name;
+            target.LastFileName = source.LastFileName;
+            target.SelectedTileSize = source.SelectedTileSize;
+            target.Tiles = source.Tiles;
+            target.IsNewTile = source.IsNewTile;
+            target.ChooseSize = source.ChooseSize;
+            target.EditTile = source.EditTile;
+            target.BackgroundColor = source.BackgroundColor;
             // RawStream is shared rather than duplicated, so both models read the same stream
             // position.
-            Model.RawStream = model.RawStream;
+            target.RawStream = source.RawStream;
         }
         #endregion
 

@@ -137,8 +137,8 @@ namespace MegaTile2.Controls
 
         /// <summary>
         /// Loads a tile's action into the control. The tile's NoDisplayText is set while the
-        /// action's data is loaded, and line 275 puts back the value it had on entry. Each change
-        /// below raises ActionChanged.
+        /// action's data is loaded, and the end of Init puts back the value it had on entry. Each
+        /// change below raises ActionChanged.
         /// </summary>
         public void Init(Tile model)
         {
@@ -158,7 +158,7 @@ namespace MegaTile2.Controls
                     break;
                 case ValidActions.None:
                     ChosenAction = model.Action;
-                    radioButton.IsChecked = true;
+                    noActionRadio.IsChecked = true;
                     break;
                 case ValidActions.Phone:
                     // For Phone, ChosenAction is set after the contact, so the last event raised
@@ -310,10 +310,10 @@ namespace MegaTile2.Controls
         /// <summary>
         /// A null contact is reported as an empty string rather than null.
         /// </summary>
-        private void OnContactChanged(PhoneChooserResult newAction)
+        private void OnContactChanged(PhoneChooserResult newContact)
         {
             OnActionChanged(new ActionChangedEventArgs(ChosenAction,
-                                                       newAction == null ? string.Empty : newAction.ToString()));
+                                                       newContact == null ? string.Empty : newContact.ToString()));
         }
 
 
@@ -334,12 +334,12 @@ namespace MegaTile2.Controls
         /// Both strings join with "; ", so two contacts show as "Ann; Bob" and are sent as
         /// "Ann\n555; Bob\n556".
         /// </summary>
-        private void OnSMSGroupChanged(List<PhoneChooserResult> newRecepients)
+        private void OnSMSGroupChanged(List<PhoneChooserResult> newRecipients)
         {
             // The list is assumed non-null here; a null list would throw.
-            DisplaySMS = string.Join("; ", newRecepients.Select(a => a.DisplayName));
+            DisplaySMS = string.Join("; ", newRecipients.Select(a => a.DisplayName));
 
-            string result = string.Join("; ", newRecepients.Select(a => a.ToString()));
+            string result = string.Join("; ", newRecipients.Select(a => a.ToString()));
             OnActionChanged(new ActionChangedEventArgs(ChosenAction, result));
         }
 
@@ -367,7 +367,7 @@ namespace MegaTile2.Controls
             ClearSMSButton.Visibility = ClearPhoneButton.Visibility = Visibility.Collapsed;
             BrowserUrlReadOnly = true;
             StatusSearchTermReadOnly = true;
-            if (radioButton.IsChecked.Value)
+            if (noActionRadio.IsChecked.Value)
             {
                 ChosenAction = ValidActions.None;
             }

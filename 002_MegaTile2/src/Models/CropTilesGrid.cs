@@ -137,11 +137,11 @@ namespace MegaTile2.Models
 
             for (int i = 0; i < newHeight; ++i)
             {
-                // eIndex is the byte offset of the first kept pixel of source row startPixelY + i;
-                // each row is copied whole in one block.
-                var eIndex = (((startPixelY + i) * width) + startPixelX) * bytesPerPixel;
-                var pIndex = ((i * newWidth)) * bytesPerPixel;
-                Buffer.BlockCopy(bmp.Pixels, eIndex, croppedBmp.Pixels, pIndex, newWidth * bytesPerPixel);
+                // sourceIndex is the byte offset of the first kept pixel of source row
+                // startPixelY + i; each row is copied whole in one block.
+                var sourceIndex = (((startPixelY + i) * width) + startPixelX) * bytesPerPixel;
+                var croppedIndex = ((i * newWidth)) * bytesPerPixel;
+                Buffer.BlockCopy(bmp.Pixels, sourceIndex, croppedBmp.Pixels, croppedIndex, newWidth * bytesPerPixel);
             }
             return croppedBmp;
         }

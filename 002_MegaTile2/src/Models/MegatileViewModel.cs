@@ -19,13 +19,13 @@ namespace MegaTile2.Models
         private const string CHOOSE_IMAGE_VISIBLE_KEY = "CHOOSE_IMAGE_VISIBLE_KEY";
         private const string TILES_VISIBLE_KEY = "TILES_VISIBLE_KEY";
         private const string LAST_USED_NUMBER_KEY = "LAST_USED_NUMBER_KEY";
-        private const string UNORMATED_AUTO_NAME = "tile {0}";
+        private const string UNFORMATTED_AUTO_NAME = "tile {0}";
         private TilesGrid _tiles;
         private TilesGrid _centeredTilesPreview;
         private TilesGrid _cropTilesPreview;
         private TilesGrid _stretchTilesPreview;
         private bool _imageChosen;
-        private bool _chosenSize;
+        private bool _chooseSize;
         private Stream _rawStream;
         private string _lastFileName;
         public bool _editTile;
@@ -104,10 +104,10 @@ namespace MegaTile2.Models
         [DataMember]
         public bool ChooseSize
         {
-            get { return _chosenSize; }
+            get { return _chooseSize; }
             set
             {
-                _chosenSize = value;
+                _chooseSize = value;
                 NotifyPropertyChanged("ChooseSize");
             }
         }
@@ -275,17 +275,17 @@ namespace MegaTile2.Models
                 });
             }
 
-            using (var storge = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 var fileName = string.Format("{0}.megatile", Name);
                 // Any existing file is deleted first, because CreateFile on a longer existing file
                 // could leave old bytes at its end.
-                if (storge.FileExists(fileName))
+                if (storage.FileExists(fileName))
                 {
-                    storge.DeleteFile(fileName);
+                    storage.DeleteFile(fileName);
                 }
 
-                using (var iso = storge.CreateFile(fileName))
+                using (var iso = storage.CreateFile(fileName))
                 {
                     var dataContract = new DataContractSerializer(typeof(MegatileViewModel));
                     dataContract.WriteObject(iso, this);
@@ -330,13 +330,13 @@ namespace MegaTile2.Models
                 Tiles.DeleteAllSecondaryTiles();
             }
 
-            using (var storge = IsolatedStorageFile.GetUserStoreForApplication())
+            using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // An unnamed layout maps to "unknown.megatile".
                 var fileName = string.Format("{0}.megatile", (string.IsNullOrEmpty(this.Name)) ? "unknown" : this.Name);
-                if (storge.FileExists(fileName))
+                if (storage.FileExists(fileName))
                 {
-                    storge.DeleteFile(fileName);
+                    storage.DeleteFile(fileName);
                 }
             }
         }
@@ -371,13 +371,13 @@ namespace MegaTile2.Models
                     num = (int)IsolatedStorageSettings.ApplicationSettings[LAST_USED_NUMBER_KEY] + 1;
                 }
 
-                var filename = string.Format(UNORMATED_AUTO_NAME, num) + ".megatile";
+                var filename = string.Format(UNFORMATTED_AUTO_NAME, num) + ".megatile";
                 
-                using (var storge = IsolatedStorageFile.GetUserStoreForApplication())
+                using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    while (storge.FileExists(filename))
+                    while (storage.FileExists(filename))
                     {
-                        filename = string.Format(UNORMATED_AUTO_NAME, ++num) + ".megatile";
+                        filename = string.Format(UNFORMATTED_AUTO_NAME, ++num) + ".megatile";
                     }
                 }
 
@@ -385,7 +385,7 @@ namespace MegaTile2.Models
                 IsolatedStorageSettings.ApplicationSettings[LAST_USED_NUMBER_KEY] = num;
             }
 
-            return string.Format(UNORMATED_AUTO_NAME, num);
+            return string.Format(UNFORMATTED_AUTO_NAME, num);
         }
 
         private int? NewTileNumber { get; set; }

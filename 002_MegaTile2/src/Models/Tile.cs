@@ -25,7 +25,7 @@ namespace MegaTile2.Models
         private bool _chooseAction;
         private string _tileId;
         private string _data;
-        private bool _isShownOnHomeScren;
+        private bool _isShownOnHomeScreen;
         private bool _dirty;
 
         public Tile(int x, int y, string megaTileName, TilePosition position)
@@ -196,7 +196,7 @@ namespace MegaTile2.Models
         /// The returned index is one above the action's position in Actions, and it falls back to 1
         /// if the action is not found.
         /// </summary>
-        public int SelectedActionIdex
+        public int SelectedActionIndex
         {
             get
             {
@@ -229,10 +229,10 @@ namespace MegaTile2.Models
 
         public bool IsShownOnHomeScreen
         {
-            get { return _isShownOnHomeScren; }
+            get { return _isShownOnHomeScreen; }
             set
             {
-                _isShownOnHomeScren = value;
+                _isShownOnHomeScreen = value;
                 NotifyPropertyChanged("IsShownOnHomeScreen");
             } 
         }
