@@ -71,7 +71,7 @@ namespace MegaTile2
                 megatile.LastFileName = System.IO.Path.GetFileNameWithoutExtension(pic.Name);
                 megatile.RawStream = pic.GetImage();
                 // The stream is rewound so later readers start from the first byte.
-                megatile.RawStream.Position = 0L;
+                megatile.RawStream.Position = 0;
                 megatile.ImageChosen = true;
                 megatile.ChooseSize = true;
                 megatile.BackgroundColor = Color.FromArgb(255, 0, 0, 0);

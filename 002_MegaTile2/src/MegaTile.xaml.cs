@@ -181,7 +181,7 @@ namespace MegaTile2
                     Model.ChooseSize = true;
                     // A new image resets the centre background to opaque black, matching the
                     // custom colour radio that starts checked.
-                    Model.BackgroundColor = Color.FromArgb(255, 0, 0, 0);
+                    Model.BackgroundColor = Color.FromArgb(NOT_TRANSPARENT, 0, 0, 0);
                 }
             }
             catch (Exception ex)

@@ -65,6 +65,6 @@ namespace AppMarketing
         /// The <c>Items</c> dependency property.
         /// </summary>
         public static readonly DependencyProperty ItemsProperty =
-            DependencyProperty.Register("Items", typeof(ObservableCollection<AppInMarketplace>), typeof(AppsInMarketplaceControl), new PropertyMetadata((PropertyChangedCallback)null));
+            DependencyProperty.Register("Items", typeof(ObservableCollection<AppInMarketplace>), typeof(AppsInMarketplaceControl), new PropertyMetadata(null));
     }
 }

@@ -66,20 +66,18 @@ namespace AppMarketingBackgroundAgent
         }
 
         /// <summary>
-        /// Copy chunk size: 0x200 is 512 bytes.
+        /// Copy chunk size, in bytes.
         /// </summary>
-        static int BUFFER_SIZE = 0x200;
+        static int BUFFER_SIZE = 512;
 
         private static void CopyStream(Stream source, Stream destination)
         {
-            var buffer = new byte[BUFFER_SIZE];
-
             var reader = new BinaryReader(source);
             var writer = new BinaryWriter(destination);
 
             // ReadBytes returns an empty array at the end of the source, and that ends the loop; a
             // 1300-byte resource is written as 512, 512 and 276 bytes.
-            buffer = reader.ReadBytes(BUFFER_SIZE);
+            var buffer = reader.ReadBytes(BUFFER_SIZE);
 
             while (buffer.Length > 0)
             {

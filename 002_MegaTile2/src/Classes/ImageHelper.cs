@@ -104,7 +104,7 @@ namespace MegaTile2.Classes
                         x_floor = x_floor + 1 >= w ? x_floor : x_floor + 1;
                         y_floor = y_floor + 1 >= h ? y_floor : y_floor + 1;
 
-                        Pixel = Pixels[(int)(y_ceil * w + x_ceil)];
+                        Pixel = Pixels[y_ceil * w + x_ceil];
                         a_r = (byte)(Pixel >> 24);
                         a_g = (byte)(Pixel >> 16);
                         a_b = (byte)(Pixel >> 8);

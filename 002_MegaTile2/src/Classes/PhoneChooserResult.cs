@@ -16,8 +16,8 @@ namespace MegaTile2.Classes
             {
                 return null;
             }
-            string name = fields[0].Substring(0, fields[0].Length);
-            string number = fields[1].Substring(0, fields[1].Length);
+            string name = fields[0];
+            string number = fields[1];
             return new PhoneChooserResult
                    {
                        DisplayName = name,

@@ -50,7 +50,6 @@ namespace MegaTile2.Controls
         /// </summary>
         private void action_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var tile = DataContext;
             if (e.AddedItems.Count >= 1 && e.AddedItems[0].ToString() != "None")
             {
                 this.OnNeedsSaved(new EventArgs());

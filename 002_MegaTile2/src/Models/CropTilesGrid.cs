@@ -75,13 +75,13 @@ namespace MegaTile2.Models
                 else if (tileRatio < 1) //requires too much Height, need to cut the width
                 {
                     // With a 1000x600 source and tileRatio 0.5 this keeps a 300x600 centre strip.
-                    croppedSource = CropAroundCenter(sourceImage, (int)((double)sourceImage.PixelHeight * tileRatio), sourceImage.PixelHeight);
+                    croppedSource = CropAroundCenter(sourceImage, (int)(sourceImage.PixelHeight * tileRatio), sourceImage.PixelHeight);
                 }
                 else //requires too much width, cut the height
                 {
                     // With a 1000x600 source and a 4 by 2 grid the full 1000 width is kept and the
                     // height is 1000 * 0.5 = 500; a source wider than the grid keeps its height.
-                    croppedSource = CropAroundCenter(sourceImage, Math.Min(sourceImage.PixelWidth, (int)((double)sourceImage.PixelHeight * tileRatio)), Math.Min(sourceImage.PixelHeight, (int)((double)sourceImage.PixelWidth * inverseTileRatio)));
+                    croppedSource = CropAroundCenter(sourceImage, Math.Min(sourceImage.PixelWidth, (int)(sourceImage.PixelHeight * tileRatio)), Math.Min(sourceImage.PixelHeight, (int)(sourceImage.PixelWidth * inverseTileRatio)));
                 }
             }
             else
@@ -90,16 +90,16 @@ namespace MegaTile2.Models
                 {
                     // The height factor is width over height, so the result is width by width; for
                     // 600x1000 that is a 600x600 centre square.
-                    croppedSource = CropAroundCenter(sourceImage, sourceImage.PixelWidth, (int)((double)sourceImage.PixelHeight * ((double)(sourceImage.PixelWidth) / (double)(sourceImage.PixelHeight))));
+                    croppedSource = CropAroundCenter(sourceImage, sourceImage.PixelWidth, (int)(sourceImage.PixelHeight * ((double)sourceImage.PixelWidth / sourceImage.PixelHeight)));
                 }
                 else if (inverseTileRatio < 1) //requires too much width, cut the height
                 {
-                    croppedSource = CropAroundCenter(sourceImage, sourceImage.PixelWidth, (int)((double)sourceImage.PixelWidth * inverseTileRatio));
+                    croppedSource = CropAroundCenter(sourceImage, sourceImage.PixelWidth, (int)(sourceImage.PixelWidth * inverseTileRatio));
                 }
                 else //requires too much height, need to cut the width
                 {
                     // A source taller than the grid keeps its width instead of its height.
-                    croppedSource = CropAroundCenter(sourceImage, Math.Min(sourceImage.PixelWidth, (int)((double)sourceImage.PixelHeight * tileRatio)), Math.Min(sourceImage.PixelHeight, (int)((double)sourceImage.PixelWidth * inverseTileRatio)));
+                    croppedSource = CropAroundCenter(sourceImage, Math.Min(sourceImage.PixelWidth, (int)(sourceImage.PixelHeight * tileRatio)), Math.Min(sourceImage.PixelHeight, (int)(sourceImage.PixelWidth * inverseTileRatio)));
                 }
             }
             return croppedSource;
@@ -140,7 +140,7 @@ namespace MegaTile2.Models
                 // sourceIndex is the byte offset of the first kept pixel of source row
                 // startPixelY + i; each row is copied whole in one block.
                 var sourceIndex = (((startPixelY + i) * width) + startPixelX) * bytesPerPixel;
-                var croppedIndex = ((i * newWidth)) * bytesPerPixel;
+                var croppedIndex = i * newWidth * bytesPerPixel;
                 Buffer.BlockCopy(bmp.Pixels, sourceIndex, croppedBmp.Pixels, croppedIndex, newWidth * bytesPerPixel);
             }
             return croppedBmp;

@@ -267,7 +267,7 @@ namespace MegaTile2.Models
             {
                 this.IsNewTile = false;
                 
-                this.Tiles.ToList().ToList().ForEach(a => {
+                this.Tiles.ToList().ForEach(a => {
                     a.ToList().ForEach(b => {
                         b.Saved = true;
                         b.Name = this.Name;
